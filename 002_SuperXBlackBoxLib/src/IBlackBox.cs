@@ -15,7 +15,7 @@ namespace SuperXBlackBox.Lib
         /// </summary>
         string fcid { get; set; }
         /// <summary>
-        /// Type is never filled in by the file reader, so it keeps whatever value it had.
+        /// Logger type, read from the header by the file reader.
         /// </summary>
         uint Type { get; set; }
         string HardwareVersion { get; set; }

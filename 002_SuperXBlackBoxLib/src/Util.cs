@@ -1,6 +1,9 @@
 using System;
 using System.Reflection;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 namespace SuperXBlackBox.Lib
 {
     public class Util
@@ -111,8 +114,55 @@ namespace SuperXBlackBox.Lib
             }
         }
 
+        /// <summary>
+        /// Writes a list of records, as GetRecords returns it, to output as CSV: a line of the
+        /// records' public property names, then one line per record.
+        /// </summary>
         public static void ExportCSV(object source,string output)
         {
+            IList records = source as IList;
+            StringBuilder plainText = new StringBuilder();
+            if (records != null && records.Count > 0)
+            {
+                AppendCSV(plainText, records[0].GetType(), records);
+            }
+            File.WriteAllText(output, plainText.ToString());
+        }
+
+        /// <summary>
+        /// Appends the CSV table of records, fields separated by Settings.CSVSeparator.
+        /// </summary>
+        internal static void AppendCSV(StringBuilder plainText, Type recordType, IEnumerable records)
+        {
+            // The properties come in the order GetProperties returns them, and that order is used
+            // for both the header line and every row, so each column matches its header.
+            PropertyInfo[] properties = recordType.GetProperties();
+            bool first = true;
+            foreach (var v in properties)
+            {
+                if (!first)
+                {
+                    plainText.Append(Settings.CSVSeparator);
+                }
+                plainText.Append(v.Name);
+                first = false;
+            }
+            plainText.Append("\r\n");
+
+            foreach (object record in records)
+            {
+                first = true;
+                foreach (var v in properties)
+                {
+                    if (!first)
+                    {
+                        plainText.Append(Settings.CSVSeparator);
+                    }
+                    plainText.Append(v.GetValue(record, null));
+                    first = false;
+                }
+                plainText.Append("\r\n");
+            }
         }
     }
 }

@@ -317,6 +317,7 @@ namespace SuperXBlackBox.Lib.v106
             {
                 var info = new LoggerInfo();
                 Util.GetValues(info, typeof(LoggerInfoOffset), bytes);
+                Type = info.Type;
                 fcid = string.Format("{0}-{1}-{2}", Util.GetIDString(info.ID_A), Util.GetIDString(info.ID_B), Util.GetIDString(info.ID_C));
                 // info.FlightTime is in seconds. One second is 10,000,000 ticks, e.g. 90 gives 1
                 // min 30 s.

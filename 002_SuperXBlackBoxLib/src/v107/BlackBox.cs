@@ -72,6 +72,7 @@ namespace SuperXBlackBox.Lib.v107
 
                 Util.GetValues(info, typeof(LoggerInfoOffset), bytes);
 
+                Type = info.Type;
                 fcid = String.Format("{0}-{1}-{2}", Util.GetIDString(info.ID_A), Util.GetIDString(info.ID_B), Util.GetIDString(info.ID_C));
                 // The header FlightTime is taken as seconds: seconds * 1000 ms * 10000 ticks per
                 // ms. Example: 90 becomes 900,000,000 ticks, which is 1 min 30 s.
@@ -262,35 +263,7 @@ namespace SuperXBlackBox.Lib.v107
             plainText.AppendFormat("{0}{1}{2}\r\n", "Logger", Settings.CSVSeparator, LoggerVersion);
             plainText.AppendFormat("{0}{1}{2}\r\n", "FlightTime", Settings.CSVSeparator, FlightTime);
 
-            // The properties come in the order GetProperties returns them, and that order is used
-            // for both the header line and every row, so each column matches its header.
-            PropertyInfo[] properties = typeof(RecordItem).GetProperties();
-            bool first = true;
-            foreach (var v in properties)
-            {
-                if (!first)
-                {
-                    plainText.Append(Settings.CSVSeparator);
-                }
-                plainText.Append(v.Name);
-                first = false;
-            }
-            plainText.Append("\r\n");
-
-            foreach (RecordItem record in Records)
-            {
-                first = true;
-                foreach (var v in properties)
-                {
-                    if (!first)
-                    {
-                        plainText.Append(Settings.CSVSeparator);
-                    }
-                    plainText.Append(v.GetValue(record, null));
-                    first = false;
-                }
-                plainText.Append("\r\n");
-            }
+            Util.AppendCSV(plainText, typeof(RecordItem), Records);
 
             // No encoding is given, so File.WriteAllText writes UTF-8 without a byte order mark.
             File.WriteAllText(file, plainText.ToString());

@@ -51,7 +51,7 @@ namespace SuperXBlackBox.Lib.v107
         /// </summary>
         public string SaveJson()
         {
-            AjaxResult ajaxResult = new AjaxResult() { ack = true, Mode = AjaxResult.ReturnType.UNCOMPRESS_JSON, data = this };
+            AjaxResult ajaxResult = new AjaxResult() { ack = true, Mode = AjaxResult.ReturnType.Object, data = this };
 
 
             try
@@ -250,6 +250,7 @@ namespace SuperXBlackBox.Lib.v107
                 node.Accel = (float)Math.Sqrt(rec.AccelX * rec.AccelX + rec.AccelY * rec.AccelY + rec.AccelZ * rec.AccelZ) / 1000.0f - 1.0f;
                 node.CompassAngle = (float)Math.Sqrt(rec.CompassX * rec.CompassX + rec.CompassY * rec.CompassY + rec.CompassZ * rec.CompassZ) / 1000.0f;
 
+                node.MagQuality = (int)rec.MagQuality;
                 node.PositionAccuracy = rec.PositionAccuracy / 10.0f;
                 node.VelocityAccuracy = rec.VelocityAccuracy / 100.0f;
 
