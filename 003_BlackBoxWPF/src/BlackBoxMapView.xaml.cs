@@ -34,7 +34,7 @@ namespace BlackBoxWPF
             gmap.MapProvider = GMapProviders.GoogleSatelliteMap;
             gmap.Position = new PointLatLng(23.172747, 113.416899);
             gmap.Zoom = 19;
-            gmap.OnMapDragMoved += new EventHandler<GMapControl.MapDragMovedEventArgs>(gmap_OnMapDragMoved);
+            gmap.OnMapDrag += new MapDrag(gmap_OnMapDragMoved);
 
             // Both layers share one IMap wrapper around this control for coordinate conversion.
             IMap map = new Map(gmap);
@@ -97,7 +97,7 @@ namespace BlackBoxWPF
         /// Dragging shifts the projection, so the marker and track must be re-placed from their
         /// lat/lng.
         /// </summary>
-        private void gmap_OnMapDragMoved(object sender, GMapControl.MapDragMovedEventArgs e)
+        private void gmap_OnMapDragMoved()
         {
             PlaneMarker planeMarker = layerPlane.GetPlaneMarker();
             planeMarker.Refresh();
