@@ -32,6 +32,8 @@ namespace Tests
         {
             public long Number { get; set; }
             public string Name { get; set; }
+            public int? Count { get; set; }
+            public DayOfWeek Day { get; set; }
         }
 
         public class Source
@@ -145,11 +147,15 @@ namespace Tests
             Copy copy = Data.Clone<Copy>((object)sample);
             Assert.Equal(7L, copy.Number);
             Assert.Equal("seven", copy.Name);
+            copy = Data.Clone<Copy>(new { Count = (int?)3, Day = 1 });
+            Assert.Equal(3, copy.Count);
+            Assert.Equal(DayOfWeek.Monday, copy.Day);
 
             byte[] text = Encoding.UTF8.GetBytes(string.Join(",", Enumerable.Range(0, 500)));
             byte[] packed = Compression.Compress(text);
             Assert.True(packed.Length < text.Length);
             Assert.Equal(text, Compression.Decompress(packed));
+            Assert.ThrowsAny<Exception>(() => Compression.Decompress(text));
         }
 
         [Fact]
@@ -180,7 +186,7 @@ namespace Tests
             files.Set("k2", "w", 1);
             Assert.Equal("v", files.Get<string>("k/1"));
             Assert.True(File.Exists(Path.Combine(dir, "k_1.cache")));
-            Assert.Equal(new[] { "k2", "k_1" }, files.AllKeys.Select(Path.GetFileName).OrderBy(k => k, StringComparer.Ordinal));
+            Assert.Equal(new[] { "k2", "k_1" }, files.AllKeys.OrderBy(k => k, StringComparer.Ordinal));
             files.Remove("k2");
             Assert.Null(files.Get<string>("k2"));
 
@@ -226,21 +232,35 @@ namespace Tests
             Config.ErrorLogFile = Path.Combine(folder, "error.log");
             Config.LogFile = Path.Combine(folder, "info.log");
             Log.Write(new Exception("boom"));
-            Log.Write("first");
+            string entry = new string('x', 10000);
+            for (int i = 0; i < 500; i++)
+            {
+                Log.Write(entry);
+            }
             Log.Write("");
 
-            Assert.Contains("boom", WaitForFile(Config.ErrorLogFile));
-            Assert.Equal("first", WaitForFile(Config.LogFile));
+            Assert.Contains("boom", WaitForFile(Config.ErrorLogFile, 1));
+            Assert.Equal(new string('x', 500 * entry.Length), WaitForFile(Config.LogFile, 500 * entry.Length));
         }
 
-        private static string WaitForFile(string file)
+        private static string WaitForFile(string file, int length)
         {
-            for (int i = 0; i < 100 && !File.Exists(file); i++)
+            string text = "";
+            for (int i = 0; i < 100 && text.Length < length; i++)
             {
                 Thread.Sleep(50);
+                try
+                {
+                    using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    {
+                        text = reader.ReadToEnd();
+                    }
+                }
+                catch (IOException)
+                {
+                }
             }
-            Thread.Sleep(50);
-            return File.ReadAllText(file);
+            return text;
         }
 
         [Fact]
@@ -268,7 +288,7 @@ namespace Tests
         {
             Assert.Equal("Hello World ABC", Utility.SplitWords("HelloWorldABC"));
             Assert.Equal("x has NULL of {Missing}", Utility.Format("{Name} has {Count} of {Missing}", new { Name = "x", Count = (int?)null }));
-            Assert.Matches("^[A-Za-z1-9]{20}$", Utility.RandomString(20, true));
+            Assert.Matches("^[A-Za-z0-9]{20}$", Utility.RandomString(20, true));
             Assert.Equal(30, Utility.RandomString(30, false).Length);
 
             Config.TimeZone = 2;

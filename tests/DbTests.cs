@@ -81,6 +81,8 @@ namespace Tests
             MySqlConnection connection = new MySqlConnection(connectionString);
             Assert.Equal(2, DB.ExcuteSQL("INSERT INTO bb_item SELECT * FROM bb_seed", connection));
             Assert.Equal(ConnectionState.Closed, connection.State);
+            Assert.Throws<MySqlException>(() => DB.ExcuteSQL("INSERT INTO bb_missing SELECT * FROM bb_seed", connection));
+            Assert.Equal(ConnectionState.Closed, connection.State);
 
             DataTable table = new DataTable();
             MySqlDataAdapter adapter = new MySqlDataAdapter();
@@ -105,8 +107,10 @@ namespace Tests
         [Fact]
         public void ExcuteSQLsRollsBackOnAFailingStatement()
         {
-            Assert.Throws<MySqlException>(() => DB.ExcuteSQLs(new List<string> { "INSERT INTO bb_item SELECT * FROM bb_seed", "INSERT INTO bb_missing SELECT * FROM bb_seed" }, new MySqlConnection(connectionString)));
+            MySqlConnection connection = new MySqlConnection(connectionString);
+            Assert.Throws<MySqlException>(() => DB.ExcuteSQLs(new List<string> { "INSERT INTO bb_item SELECT * FROM bb_seed", "INSERT INTO bb_missing SELECT * FROM bb_seed" }, connection));
 
+            Assert.Equal(ConnectionState.Closed, connection.State);
             Assert.Equal(0, Items().Rows.Count);
         }
 

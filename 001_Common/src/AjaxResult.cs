@@ -129,7 +129,7 @@ namespace Common
                     PropertyInfo[] properties = type.GetProperties();
                     foreach (var p in properties)
                     {
-                        if (p.GetGetMethod().IsStatic)
+                        if (p.GetGetMethod() == null || p.GetGetMethod().IsStatic)
                             continue;
 
                         GetData(dict, p.GetValue(data, null), string.Format("{0}.{1}", name_prefix, p.Name));

@@ -40,7 +40,7 @@ namespace Common
             {
                 try
                 {
-                    bytes[i] = Data.To<byte>(Data.To<int>(Base256String[i]) - BaseCharValue);
+                    bytes[i] = System.Convert.ToByte(Data.To<int>(Base256String[i]) - BaseCharValue);
                 }
                 catch
                 {

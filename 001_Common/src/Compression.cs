@@ -50,6 +50,7 @@ namespace Common
 			catch (Exception catchException)
 			{
 				Console.WriteLine(catchException.Message);
+				throw;
 			}
 			finally
 			{

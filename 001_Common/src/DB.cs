@@ -31,12 +31,18 @@ namespace Common
         public static int ExcuteSQL(string sql, MySqlConnection connection)
         {
             MySqlCommand command = new MySqlCommand(sql, connection);
-            // The connection must be closed on entry because Open is called here; if
-            // ExecuteNonQuery throws, it stays open.
+            // The connection must be closed on entry because Open is called here; it is closed
+            // again whether or not ExecuteNonQuery throws.
             connection.Open();
-            int recordsAffected = command.ExecuteNonQuery();
-            connection.Close();
-            return recordsAffected;
+            try
+            {
+                int recordsAffected = command.ExecuteNonQuery();
+                return recordsAffected;
+            }
+            finally
+            {
+                connection.Close();
+            }
         }
 
         /// <summary>
@@ -71,9 +77,11 @@ namespace Common
                     throw ex1;
                 }
             }
-
-            // Reached only after a successful commit; on failure the connection is left open.
-            connection.Close();
+            finally
+            {
+                // Closed after the commit, and after a failure or a failed rollback as well.
+                connection.Close();
+            }
         }
 
         public static T GetFirst<T>(DataTable dataTable, string sql, MySqlDataAdapter mySqlDataAdapter, MySqlConnection mySqlConnection) where T : class

@@ -50,6 +50,10 @@ namespace Common
             {
                 if (type == typeof(object))
                     return value;
+                // 可空类型按其基础类型转换，枚举按名称或数值解析
+                type = Nullable.GetUnderlyingType(type) ?? type;
+                if (type.IsEnum)
+                    return Enum.Parse(type, value.ToString());
                 return Convert.ChangeType(value, type);
             }
             catch
@@ -114,8 +118,8 @@ namespace Common
         public static T Clone<T>(T value)
         {
             Type type = typeof(T);
-            if (type.IsSerializable)
-                new SerializationException("类型不能被序列化.");
+            if (!type.IsSerializable)
+                throw new SerializationException("类型不能被序列化.");
 
             return Serialize.BinaryDeSerialize<T>(Serialize.BinarySerialize(value));
         }
@@ -409,7 +413,7 @@ namespace Common
             {
                 foreach (var p in properties)
                 {
-                    if (p.GetGetMethod().IsStatic)
+                    if (p.GetGetMethod() == null || p.GetGetMethod().IsStatic)
                         continue;
 
                     if (j++ > 0)

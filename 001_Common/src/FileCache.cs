@@ -43,7 +43,7 @@ namespace Common
                 string[] keys = Directory.GetFiles(_BaseDir);
                 for (int i = 0; i < keys.Length; i++)
                 {
-                    keys[i] = keys[i].Replace(ext, "");
+                    keys[i] = Path.GetFileNameWithoutExtension(keys[i]);
                 }
                 return keys;
             }
@@ -74,7 +74,10 @@ namespace Common
         {
             //文件缓存里面，不支持空值
             if (value == null)
+            {
                 Remove(key);
+                return;
+            }
 
             IO.DirectoryExists(_BaseDir, true);
 

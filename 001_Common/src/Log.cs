@@ -10,6 +10,8 @@ namespace Common
 
         private const string ErrorLogFormat = "{0} {1} {2}\r\n{3}\r\n\r\n";
 
+        private static readonly object _FileLocker = new object();
+
         public static void Write(Exception ex)
         {
             // Logging is off when no error log file is configured.
@@ -37,7 +39,11 @@ namespace Common
         {
             try
             {
-                File.AppendAllText(filePath, content);
+                // Pool threads append one at a time, so none finds the file held by another.
+                lock (_FileLocker)
+                {
+                    File.AppendAllText(filePath, content);
+                }
             }
             catch(Exception ex)
             {
@@ -47,8 +53,10 @@ namespace Common
                 {
                     if (string.IsNullOrEmpty(Config.WindowsEventLogName))
                         return;
-                    EventLog rlog = new EventLog(Config.WindowsEventLogName);
-                    rlog.WriteEntry(ex.Message + "\r\n\r\n" + content, EventLogEntryType.Error);
+                    using (EventLog rlog = new EventLog(Config.WindowsEventLogName))
+                    {
+                        rlog.WriteEntry(ex.Message + "\r\n\r\n" + content, EventLogEntryType.Error);
+                    }
                 }
                 catch { }//donothing
             }

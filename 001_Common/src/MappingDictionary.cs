@@ -45,10 +45,13 @@ namespace Common
             get
             {
                 string key = SourceType.FullName + TargetType.FullName;
-                if (_Mappings.ContainsKey(key))
-                    return _Mappings[key];
-                else
-                    return null;
+                lock (_Mappings)
+                {
+                    if (_Mappings.ContainsKey(key))
+                        return _Mappings[key];
+                    else
+                        return null;
+                }
             }
         }
 
@@ -62,10 +65,13 @@ namespace Common
         {
             //判断关系是否已经存在
             string key = SourceType.FullName + TargetType.FullName;
-            if (_Mappings.ContainsKey(key))
-                _Mappings[key] = PropertyMapping;
-            else
-                _Mappings.Add(key, PropertyMapping);
+            lock (_Mappings)
+            {
+                if (_Mappings.ContainsKey(key))
+                    _Mappings[key] = PropertyMapping;
+                else
+                    _Mappings.Add(key, PropertyMapping);
+            }
         }
     }
 }

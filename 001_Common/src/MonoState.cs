@@ -60,30 +60,26 @@ namespace Common
         public static T Get<T>(bool AutoCreate, params object[] args) where T : class
         {
             Type tp = typeof(T);
-            // This check reads outside the lock, so it can overlap a writer; the second check
-            // under the lock keeps the add from running twice.
-            if (!Objects.ContainsKey(tp))
+            // The check, the add and the read all run under the lock, so none overlaps a writer.
+            lock (_Locker)
             {
-                if (AutoCreate)
+                if (!Objects.ContainsKey(tp))
                 {
-                    lock (_Locker)
+                    if (AutoCreate)
                     {
-                        if (!Objects.ContainsKey(tp))
-                        {
-                            // args go to the constructor only on first creation; later calls with
-                            // other args get the existing instance.
-                            Objects.Add(tp, Activator.CreateInstance(tp, args));
-                        }
+                        // args go to the constructor only on first creation; later calls with
+                        // other args get the existing instance.
+                        Objects.Add(tp, Activator.CreateInstance(tp, args));
+                    }
+                    else
+                    {
+                        // With AutoCreate false, a type not yet stored yields null rather than a new
+                        // instance.
+                        return null;
                     }
                 }
-                else
-                {
-                    // With AutoCreate false, a type not yet stored yields null rather than a new
-                    // instance.
-                    return null;
-                }
+                return Objects[tp] as T;
             }
-            return Objects[tp] as T;
         }
 
         public static T Get<T>(string key, params object[] args) where T : class
@@ -96,40 +92,39 @@ namespace Common
             Type tp = typeof(T);
             // The type's full name is prefixed so equal keys for different types do not collide.
             key = tp.FullName + key;
-            if (!KeyObjects.ContainsKey(key))
+            lock (_Locker)
             {
-                if (AutoCreate)
+                if (!KeyObjects.ContainsKey(key))
                 {
-                    lock (_Locker)
+                    if (AutoCreate)
                     {
-                        if (!KeyObjects.ContainsKey(key))
-                        {
-                            KeyObjects.Add(key, Activator.CreateInstance(tp, args));
-                        }
-
+                        KeyObjects.Add(key, Activator.CreateInstance(tp, args));
+                    }
+                    else
+                    {
+                        return null;
                     }
                 }
-                else
-                {
-                    return null;
-                }
+                return KeyObjects[key] as T;
             }
-            return KeyObjects[key] as T;
         }
 
         /// <summary>
-        /// Set is an instance method and takes no lock, unlike the static getters.
+        /// Set is an instance method and takes the same lock as the static getters.
         /// </summary>
         public void Set<T>(T obj) where T : class
         {
             Type tp = typeof(T);
-            if (Objects.ContainsKey(tp))
+            lock (_Locker)
             {
-                Objects[tp] = obj;
-            }
-            else
-            {
-                Objects.Add(tp, obj);
+                if (Objects.ContainsKey(tp))
+                {
+                    Objects[tp] = obj;
+                }
+                else
+                {
+                    Objects.Add(tp, obj);
+                }
             }
         }
 
@@ -146,6 +141,13 @@ namespace Common
                     {
                         _Objects.Clear();
                     }
+                }
+            }
+            if (_KeyObjects != null)
+            {
+                lock (_Locker)
+                {
+                    _KeyObjects.Clear();
                 }
             }
             GC.Collect();

@@ -15,7 +15,7 @@ namespace Common
     {
         public static byte[] GetBarCodeBytes(string data)
         {
-            Bitmap image = Code128Rendering.MakeBarcodeImage(data, 1, true);
+            using (Bitmap image = Code128Rendering.MakeBarcodeImage(data, 1, true))
             using (var ms = new MemoryStream())
             {
                 image.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);  
@@ -48,7 +48,7 @@ namespace Common
                 for (int i = 0; i < len; i++)
                 {
                     rd.GetBytes(buffer);
-                    result += freeArray[(int)(BitConverter.ToUInt32(buffer, 0) % (uint)end)];
+                    result += freeArray[(int)(BitConverter.ToUInt32(buffer, 0) % (uint)(end + 1))];
                 }
             }
             return result;

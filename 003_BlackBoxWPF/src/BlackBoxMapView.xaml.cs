@@ -69,11 +69,11 @@ namespace BlackBoxWPF
 
         public void updateMapPosition(double lat, double lng)
         {
-            // Moves the map before placing the marker, so its cached position matches the new
-            // view.
+            // Moves the map before placing the marker, then redraws the marker on the new view.
             gmap.Position = new PointLatLng(lat, lng);
             PlaneMarker planeMarker = layerPlane.GetPlaneMarker();
             planeMarker.SetLatLng(new Point(lat, lng));
+            planeMarker.Refresh();
         }
 
         public void Update(Flight.PathNode node)

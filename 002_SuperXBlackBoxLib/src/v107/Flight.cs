@@ -100,8 +100,8 @@ namespace SuperXBlackBox.Lib.v107
         public class PathNode{
             public float Seconds{
                 get{
-                    // Ticks are divided as long integers, so whole seconds only: 1.9 s gives 1.
-                    return TimeSpan.Ticks / 10000000;
+                    // Ticks are divided as a float, so the fraction stays: 1.9 s gives 1.9.
+                    return TimeSpan.Ticks / 10000000f;
                 }
             }
 
