@@ -245,22 +245,14 @@ namespace Tests
 
         private static string WaitForFile(string file, int length)
         {
-            string text = "";
-            for (int i = 0; i < 100 && text.Length < length; i++)
+            // The length is read without opening the file, so the wait holds no handle that an
+            // append could run into.
+            for (int i = 0; i < 100 && (!File.Exists(file) || new FileInfo(file).Length < length); i++)
             {
                 Thread.Sleep(50);
-                try
-                {
-                    using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                    {
-                        text = reader.ReadToEnd();
-                    }
-                }
-                catch (IOException)
-                {
-                }
             }
-            return text;
+            Thread.Sleep(50);
+            return File.ReadAllText(file);
         }
 
         [Fact]
