@@ -38,12 +38,12 @@ namespace Common
 			{
 				while (true)
 				{
-					int reader = stream.Read(buffer, 0, bufferSize);
-					if (reader == 0)//Note here, reader is the return from the read.(i.e. the actual number of bytes read )
+					int bytesRead = stream.Read(buffer, 0, bufferSize);
+					if (bytesRead == 0)
 					{
 						break;
 					}
-					msReader.Write(buffer, 0, reader);
+					msReader.Write(buffer, 0, bytesRead);
 				}
 				buffer = msReader.ToArray();
 			}

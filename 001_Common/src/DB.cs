@@ -36,8 +36,7 @@ namespace Common
             connection.Open();
             try
             {
-                int recordsAffected = command.ExecuteNonQuery();
-                return recordsAffected;
+                return command.ExecuteNonQuery();
             }
             finally
             {

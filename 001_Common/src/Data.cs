@@ -130,20 +130,20 @@ namespace Common
         public static T Clone<T>(object source) where T : class
         {
             var t = typeof(T);
-            var t22 = t.Assembly.CreateInstance(t.FullName);
-            Clone(source, t22);
-            return t22 as T;
+            var target = t.Assembly.CreateInstance(t.FullName);
+            Clone(source, target);
+            return target as T;
         }
 
         /// <summary>
         /// 复制源类型实例和目标类型之间的属性
         /// </summary>
-        public static void Clone(object srouce, object target)
+        public static void Clone(object source, object target)
         {
-            if (srouce == null || target == null) return;
+            if (source == null || target == null) return;
 
             PropertyInfo[] properties = target.GetType().GetProperties();
-            Type type = srouce.GetType();
+            Type type = source.GetType();
             PropertyInfo temp;
             foreach (var p in properties)
             {
@@ -152,7 +152,7 @@ namespace Common
                 temp = type.GetProperty(p.Name);
                 if (temp == null)
                     continue;
-                p.SetValue(target, Data.To(temp.GetValue(srouce, null), p.PropertyType), null);
+                p.SetValue(target, Data.To(temp.GetValue(source, null), p.PropertyType), null);
             }
         }
 
@@ -318,7 +318,7 @@ namespace Common
             long startIndex = Offset;
             long sourceLength = Input.LongLength;
             long searchLength = 0;
-            long searchPattenLength = SearchPattern.LongLength;
+            long searchPatternLength = SearchPattern.LongLength;
             while (startIndex < sourceLength)
             {
                 if (Input[startIndex] == SearchPattern[searchLength])
@@ -339,15 +339,15 @@ namespace Common
                         startIndex++;
                     }
                 }
-                if (searchLength == searchPattenLength) break;
+                if (searchLength == searchPatternLength) break;
             }
-            if (searchLength != searchPattenLength)
+            if (searchLength != searchPatternLength)
             {
                 return -1;
             }
             else
             {
-                return startIndex - searchPattenLength;
+                return startIndex - searchPatternLength;
             }
         }
 
@@ -372,9 +372,9 @@ namespace Common
             return HttpUtility.UrlEncode(value);
         }
 
-        public static string FromUrl(string html)
+        public static string FromUrl(string url)
         {
-            return HttpUtility.UrlDecode(html);
+            return HttpUtility.UrlDecode(url);
         }
 
         public static string ToJSON(object source)

@@ -50,9 +50,9 @@ namespace Common
                 return null;
             // T needs a public parameterless constructor in its own assembly.
             T tpObj = tpTarget.Assembly.CreateInstance(tpTarget.FullName) as T;
-            string[] sorcePropertyList = new string[dictMapping.Count];
-            dictMapping.Keys.CopyTo(sorcePropertyList, 0);
-            foreach (string pr in sorcePropertyList)
+            string[] sourcePropertyList = new string[dictMapping.Count];
+            dictMapping.Keys.CopyTo(sourcePropertyList, 0);
+            foreach (string pr in sourcePropertyList)
             {
                 // The target property named in the mapping must exist, or info is null and
                 // SetValue throws.

@@ -129,7 +129,7 @@ namespace Common
         }
 
         /// <summary>
-        /// Meory Clear
+        /// Memory Clear
         /// </summary>
         public static void Clear()
         {

@@ -102,11 +102,11 @@ namespace Common
         /// 二进制序列化反序列化base64编码过的字符串
         /// </summary>
         /// <typeparam name="T"></typeparam>
-        /// <param name="Base64SerializeedString"></param>
+        /// <param name="Base64SerializedString"></param>
         /// <returns></returns>
-        public static T Base64DeSerialize<T>(string Base64SerializeedString)
+        public static T Base64DeSerialize<T>(string Base64SerializedString)
         {
-            return BinaryDeSerialize<T>(Data.FromBase64(Base64SerializeedString));
+            return BinaryDeSerialize<T>(Data.FromBase64(Base64SerializedString));
         }
         #endregion
     }

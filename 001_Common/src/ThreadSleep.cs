@@ -11,7 +11,7 @@ namespace Common
             // about one step; e.g. 25 ms gives 2 steps, and anything under 10 ms does not sleep at
             // all.
             int all = Millisecond / Step;
-            while ((all-- > 0) && IsSleeping != false)
+            while ((all-- > 0) && IsSleeping)
             {
                 Thread.Sleep(Step);
             }

@@ -35,12 +35,12 @@ namespace Common
         public static string RandomString(int len, bool wordsAndNumberOnly)
         {
             string result = "";
-            string freeArray = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890!@#$%^&*()_+=-,.<>/?";
+            string characters = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890!@#$%^&*()_+=-,.<>/?";
 
-            int end = freeArray.Length - 1;
+            int end = characters.Length - 1;
             if (wordsAndNumberOnly)
             {
-                end = freeArray.IndexOf('0');
+                end = characters.IndexOf('0');
             }
             using (RNGCryptoServiceProvider rd = new RNGCryptoServiceProvider())
             {
@@ -48,7 +48,7 @@ namespace Common
                 for (int i = 0; i < len; i++)
                 {
                     rd.GetBytes(buffer);
-                    result += freeArray[(int)(BitConverter.ToUInt32(buffer, 0) % (uint)(end + 1))];
+                    result += characters[(int)(BitConverter.ToUInt32(buffer, 0) % (uint)(end + 1))];
                 }
             }
             return result;
@@ -85,10 +85,10 @@ namespace Common
                 return template;
 
             string pattern = "{([a-zA-Z0-9_]+)}";
-            MatchCollection matchs = Regex.Matches(template, pattern);
+            MatchCollection matches = Regex.Matches(template, pattern);
             Type sourceType = source.GetType();
 
-            foreach (Match match in matchs)
+            foreach (Match match in matches)
             {
                 foreach (Group item in match.Groups)
                 {
