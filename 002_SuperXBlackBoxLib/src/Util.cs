@@ -38,21 +38,21 @@ namespace SuperXBlackBox.Lib
         public static List<T> GetList<T>(byte[] bytes, int start, int itemLen, Type offset) where T : class
         {
             List<T> list = new List<T>();
-            int offset2 = start;
+            int position = start;
             var properties = typeof(T).GetProperties();
-            while (offset2 < bytes.Length)
+            while (position < bytes.Length)
             {
                 try
                 {                  
                     var info = Activator.CreateInstance(typeof(T)) as T;
                     foreach (var p in properties)
                     {
-                        var value = GetValue(p.PropertyType, bytes, offset2 + (int)Enum.Parse(offset, p.Name));
+                        var value = GetValue(p.PropertyType, bytes, position + (int)Enum.Parse(offset, p.Name));
                         p.SetValue(info, value, null);
                     }
 
                     list.Add(info);
-                    offset2 += itemLen;
+                    position += itemLen;
                 }
                 catch (Exception)
                 {

@@ -14,7 +14,7 @@ namespace SuperXBlackBox.Lib.v106
             id = "";
             fcid = "";
             Records = new List<RecordItem>();
-            Fligths = new List<Flight>();
+            Flights = new List<Flight>();
             FlightIds = new List<string>();
             properties = typeof(RecordItem).GetProperties();
         }
@@ -27,7 +27,7 @@ namespace SuperXBlackBox.Lib.v106
         public string LoggerVersion { get; set; }
         public TimeSpan FlightTime { get; set; }
         public List<string> FlightIds { get; set; }
-        private List<Flight> Fligths { get; set; }
+        private List<Flight> Flights { get; set; }
         private PropertyInfo[] properties;
         /// <summary>
         /// Byte offsets of the header fields at the start of the file. Total is the header length,
@@ -321,7 +321,7 @@ namespace SuperXBlackBox.Lib.v106
                 fcid = string.Format("{0}-{1}-{2}", Util.GetIDString(info.ID_A), Util.GetIDString(info.ID_B), Util.GetIDString(info.ID_C));
                 // info.FlightTime is in seconds. One second is 10,000,000 ticks, e.g. 90 gives 1
                 // min 30 s.
-                FlightTime = new TimeSpan(info.FlightTime * 1000L * 10000L);
+                FlightTime = new TimeSpan(info.FlightTime * TimeSpan.TicksPerSecond);
                 // Versions are stored times 100, e.g. 106 is shown as "1.06".
                 HardwareVersion = string.Format("{0:0.00}", (float)info.HardwareVersion / 100);
                 SoftwareVersion = string.Format("{0:0.00}", (float)info.SoftwareVersion / 100);
@@ -341,7 +341,7 @@ namespace SuperXBlackBox.Lib.v106
         /// </summary>
         private void AnalyzeFlights(byte[] bytes)
         {
-            Records = Util.GetList<RecordItem>(bytes, 48, 216, typeof(RecordItemOffset));
+            Records = Util.GetList<RecordItem>(bytes, (int)LoggerInfoOffset.Total, (int)RecordItemOffset.Total, typeof(RecordItemOffset));
             Records.Sort(RecordItem.Compare);
             RecordItem pre = null;
             Flight flight = null;
@@ -368,12 +368,12 @@ namespace SuperXBlackBox.Lib.v106
                     flight.PowerOnCount = rec.PowerOnCount;
                     flight.FlightCount = rec.FlightCount;
                     pre = rec;                    
-                    Fligths.Add(flight);
+                    Flights.Add(flight);
                     throttleCounter = 0;                    
                 }
                 // Record FlightTime is in milliseconds, at 10,000 ticks each. The id is rebuilt on
                 // each record, so it ends up with the minutes and seconds of the last record.
-                flight.FlightTime = new TimeSpan(rec.FlightTime * 10000L);
+                flight.FlightTime = new TimeSpan(rec.FlightTime * TimeSpan.TicksPerMillisecond);
                 flight.id = string.Format("{0}_{1}.{2}.{3}.{4}", this.id,rec.PowerOnCount, rec.FlightCount, flight.FlightTime.ToString("mm"), flight.FlightTime.ToString("ss"));
                 Flight.PathNode node = Flight.PathNode.From(rec);
                 flight.AddNode(node);
@@ -441,7 +441,7 @@ namespace SuperXBlackBox.Lib.v106
         /// </summary>
         public void SaveFiles()
         {
-            foreach(Flight f in Fligths)
+            foreach(Flight f in Flights)
             {
                 f.SaveJson();
             }
@@ -581,14 +581,14 @@ namespace SuperXBlackBox.Lib.v106
             {
                 PathNode node = new PathNode();
                 node.Time = Util.GPSTime(rec.GPSITOW, rec.GPSWeek);
-                node.TimeSpan = new TimeSpan(rec.FlightTime * 10000L);
+                node.TimeSpan = new TimeSpan(rec.FlightTime * TimeSpan.TicksPerMillisecond);
                 node.Voltage = rec.BatteryVoltage / 10f;
                 node.GPS_Fix = (int)rec.GPSFix;
                 node.GPS_NumSV = (int)rec.GPSNumSV;
                 // Heights are negated, so a stored value pointing down shows as height above.
                 node.GPS_Height = -rec.CurrentHeight;
-                node.GPS_Latitude = (double)rec.CurrentLatitude / (double)10000000;
-                node.GPS_Longitude = (double)rec.CurrentLongitude / (double)10000000;
+                node.GPS_Latitude = (double)rec.CurrentLatitude / 10000000;
+                node.GPS_Longitude = (double)rec.CurrentLongitude / 10000000;
                 node.EastVelocity = (float)rec.EastVelocity / 100;
                 node.NorthVelocity = (float)rec.NorthVelocity / 100;
                 node.VerticalVelocity = -(float)rec.VerticalVelocity / 100;

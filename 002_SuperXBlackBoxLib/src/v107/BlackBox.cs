@@ -33,14 +33,14 @@ namespace SuperXBlackBox.Lib.v107
         public TimeSpan FlightTime { get; set; }
         public List<string> FlightIds { get; set; }
 
-        private List<Flight> Fligths { get; set; }
+        private List<Flight> Flights { get; set; }
 
         public BlackBox()
         {
             id = "";
             fcid = "";
             Records = new List<RecordItem>();
-            Fligths = new List<Flight>();
+            Flights = new List<Flight>();
             FlightIds = new List<string>();
             properties = typeof(RecordItem).GetProperties();
         }
@@ -74,9 +74,8 @@ namespace SuperXBlackBox.Lib.v107
 
                 Type = info.Type;
                 fcid = String.Format("{0}-{1}-{2}", Util.GetIDString(info.ID_A), Util.GetIDString(info.ID_B), Util.GetIDString(info.ID_C));
-                // The header FlightTime is taken as seconds: seconds * 1000 ms * 10000 ticks per
-                // ms. Example: 90 becomes 900,000,000 ticks, which is 1 min 30 s.
-                FlightTime = new TimeSpan(info.FlightTime * 1000L * 10000L);
+                // The header FlightTime is taken as seconds. Example: 90 becomes 1 min 30 s.
+                FlightTime = new TimeSpan(info.FlightTime * TimeSpan.TicksPerSecond);
                 // The versions are stored times 100, so a raw 107 is formatted as "1.07".
                 HardwareVersion = String.Format("{0:0.00}", info.HardwareVersion / 100.0f);
                 SoftwareVersion = String.Format("{0:0.00}", info.SoftwareVersion / 100.0f);
@@ -85,7 +84,7 @@ namespace SuperXBlackBox.Lib.v107
             catch (Exception)
             {
 
-            };
+            }
         }
 
         /// <summary>
@@ -96,9 +95,8 @@ namespace SuperXBlackBox.Lib.v107
         private void AnalyzeFlights(byte[] bytes, bool sort)
         {
             // The header is skipped: records start at byte 48 (LoggerInfoOffset.Total) and each
-            // one is 216 bytes (RecordItemOffset.Total). These numbers have to change together
-            // with the offset enums.
-            Records = Util.GetList<RecordItem>(bytes, 48, 216, typeof(RecordItemOffset));
+            // one is 216 bytes (RecordItemOffset.Total).
+            Records = Util.GetList<RecordItem>(bytes, (int)LoggerInfoOffset.Total, (int)RecordItemOffset.Total, typeof(RecordItemOffset));
 
             // Sorting is skipped when the caller asks for the original data, and the CSV export
             // then keeps file order. Without sorting, a flight whose records are not contiguous in
@@ -109,7 +107,7 @@ namespace SuperXBlackBox.Lib.v107
             }
 
             RecordItem last = null;
-            SuperXBlackBox.Lib.v107.Flight flight = null;
+            Flight flight = null;
             FlightIds = new List<string>();
             int escCounter = 0;
 
@@ -141,12 +139,12 @@ namespace SuperXBlackBox.Lib.v107
                     flight.PowerOnCount = rec.PowerOnCount;
                     flight.FlightCount = rec.FlightCount;
                     last = rec;
-                    Fligths.Add(flight);
+                    Flights.Add(flight);
 
                     escCounter = 0;
                 }
 
-                flight.FlightTime = new TimeSpan(rec.FlightTime * 10000L);
+                flight.FlightTime = new TimeSpan(rec.FlightTime * TimeSpan.TicksPerMillisecond);
                 flight.id = String.Format("{0}_{1}.{2}.{3}.{4}", id, rec.PowerOnCount, rec.FlightCount, flight.FlightTime.ToString("mm"), flight.FlightTime.ToString("ss"));
                 Flight.PathNode node = Flight.PathNode.From(rec);
                 flight.AddNode(node);
@@ -218,7 +216,7 @@ namespace SuperXBlackBox.Lib.v107
 
         public List<Flight> GetFlights()
         {
-            return Fligths;
+            return Flights;
         }
 
         /// <summary>
@@ -226,14 +224,14 @@ namespace SuperXBlackBox.Lib.v107
         /// </summary>
         public void SaveFiles()
         {
-            foreach (Flight f in Fligths)
+            foreach (Flight f in Flights)
             {
                 f.SaveJson();
             }
 
 
             // The whole BlackBox is serialised, including its public FlightIds and header fields.
-            // Records and Fligths are private.
+            // Records and Flights are private.
             AjaxResult ajaxResult = new AjaxResult() { ack = true, data = this };
 
             try

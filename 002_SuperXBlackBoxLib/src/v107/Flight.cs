@@ -198,8 +198,8 @@ namespace SuperXBlackBox.Lib.v107
             {
                 PathNode node = new PathNode();
                 node.Time = Util.GPSTime(rec.GPSITOW, rec.GPSWeek);
-                // The record's flight time is in milliseconds; multiplying by 10000 gives ticks.
-                node.TimeSpan = new TimeSpan(rec.FlightTime * 10000L);
+                // The record's flight time is in milliseconds.
+                node.TimeSpan = new TimeSpan(rec.FlightTime * TimeSpan.TicksPerMillisecond);
                 node.Voltage = rec.BatteryVoltage / 10.0f;
                 node.GPS_Fix = (int)rec.GPSFix;
                 node.GPS_NumSV = (int)rec.GPSNumSV;
