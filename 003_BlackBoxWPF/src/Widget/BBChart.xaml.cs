@@ -26,18 +26,18 @@ namespace BlackBoxWPF.Widget
         {
             // The data source enumerates path lazily, so the mappings run against it when the
             // plotter reads it.
-            EnumerableDataSource<Flight.PathNode> algoSource = new EnumerableDataSource<Flight.PathNode>(path);
-            algoSource.SetXMapping(xMapping);
-            algoSource.SetYMapping(yMapping);
+            EnumerableDataSource<Flight.PathNode> dataSource = new EnumerableDataSource<Flight.PathNode>(path);
+            dataSource.SetXMapping(xMapping);
+            dataSource.SetYMapping(yMapping);
 
             // Line thickness is fixed at 1.
-            chart.AddLineGraph(algoSource, color, 1, name);
+            chart.AddLineGraph(dataSource, color, 1, name);
 
-            LegendItemUserControl lic = new LegendItemUserControl {
+            LegendItemUserControl legendItem = new LegendItemUserControl {
                 LegendColor = color,
                 LegendName = name
             };
-            spLegends.Children.Add(lic);
+            spLegends.Children.Add(legendItem);
         }
 
         public void SetTitle(string title)

@@ -43,17 +43,14 @@ namespace BlackBoxWPF.Widget
             float[] avg_values = new float[count];
             for (int j = 0; j < count; j++)
             {
-                int max = path.Count;
+                int nodeCount = path.Count;
                 float tempSum = 0;
-                float tempMin = 0;
-                float tempMax = 0;
-                float tempAvg = 0;
                 var func = loadheader[j];
                 // Seeding from the first node rather than 0 keeps the minimum right when every
                 // value is positive, such as voltages from 11.6 to 12.6.
-                tempMax = func(path[0]);
-                tempMin = func(path[0]);
-                for (int i = 0; i < max; ++i)
+                float tempMax = func(path[0]);
+                float tempMin = func(path[0]);
+                for (int i = 0; i < nodeCount; ++i)
                 {
                     var p = path[i];
                     float tempValue = func(p);
@@ -73,11 +70,10 @@ namespace BlackBoxWPF.Widget
                     // long paths.
                     tempSum += tempValue;
                 }
-                // For example, 12.0, 11.8 and 11.6 give 35.4 / 3 = 11.8.
-                tempAvg = tempSum / max;
                 max_values[j] = tempMax;
                 min_values[j] = tempMin;
-                avg_values[j] = tempAvg;
+                // For example, 12.0, 11.8 and 11.6 give 35.4 / 3 = 11.8.
+                avg_values[j] = tempSum / nodeCount;
             }
 
             // F2 keeps two decimals, so 11.756 shows as "11.76V". The motor figures use F0, so

@@ -40,15 +40,12 @@ namespace BlackBoxWPF.Widget
                 // min, max value
                 int c = flight.Path.Count;
                 float sum = 0.0f;
-                float maxValue = 0.0f;
-                float minValue = 0.0f;
-                float avgValue = 0.0f;
 
                 var function = functions[i];
                 // Seeded from the first node rather than 0, so a series that never reaches 0 still
                 // reports its true min and max.
-                maxValue = function(flight.Path[0]);
-                minValue = function(flight.Path[0]);
+                float maxValue = function(flight.Path[0]);
+                float minValue = function(flight.Path[0]);
                 for (int j = 0; j < c; j++) {
                     Flight.PathNode node = flight.Path[j];
                     float n = function(node);
@@ -60,12 +57,10 @@ namespace BlackBoxWPF.Widget
                     }
                     sum += n;
                 }
-                // c is at least 1 here, because an empty path returned earlier.
-                avgValue = sum / c;
-
                 maxValues[i] = maxValue;
                 minValues[i] = minValue;
-                avgValues[i] = avgValue;
+                // c is at least 1 here, because an empty path returned earlier.
+                avgValues[i] = sum / c;
             }
 
             // transfer to UI
