@@ -293,7 +293,7 @@ namespace SuperXBlackBox.Lib.v107
             return IO.FileReadAllText(file);
         }
 
-        private static bool IsInDirectory(string dir, string file)
+        internal static bool IsInDirectory(string dir, string file)
         {
             // The trailing separator keeps a sibling folder that shares the prefix (for example
             // "data2" next to "data") from passing the check.

@@ -78,18 +78,11 @@ namespace SuperXBlackBox.Lib.v107
         {
             string dir = Settings.GetDir();
             string file = dir + "/" + Settings.GetFolder(id) + ".json";
-            if (!IsInDirectory(dir, file))
+            if (!BlackBox.IsInDirectory(dir, file))
             {
                 return null;
             }
             return IO.FileReadAllText(file);
-        }
-
-        private static bool IsInDirectory(string dir, string file)
-        {
-            string root = System.IO.Path.GetFullPath(dir + "/");
-            string full = System.IO.Path.GetFullPath(file);
-            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         public override string ToString()
